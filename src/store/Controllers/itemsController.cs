@@ -1,0 +1,38 @@
+using Microsoft.CSharp.RuntimeBinder;
+using store.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace store.Controllers
+{
+    public class itemsController : Controller
+    {
+        dbEntities11 se = new dbEntities11();
+        // GET: items
+        public ActionResult showsubCategory()
+        {
+            return View();
+        }
+        public Subcategory ShowSubCategory23(int id)
+        {
+          return se.Subcategories.Where(x => x.Id == id).Select(x => x).ToList().First();
+
+        }
+        public List<Product> ShowproductsSubCategory23(Subcategory temp)
+        {
+
+            var products= se.Products.Where(x => x.categoryId == temp.categoryId && x.subcategoryId==temp.Id && x.status.Equals("available")).Select(x => x).ToList();
+            return products;
+        }
+        public ActionResult ShowSubCategory(int id)
+        {
+            var subcategory = ShowSubCategory23(id);
+            ViewBag.pagetitle = subcategory.Category.name + " 's " + subcategory.name;
+            var products = ShowproductsSubCategory23(subcategory);
+            return View(products);
+        }
+    }
+}
