@@ -333,7 +333,7 @@ namespace store.Controllers
                     int it = lst.ElementAt(i).productId;
                     Popular p = se.Populars.Where(x=> x.pId ==it).First();
                     p.soldQuantity += lst.ElementAt(i).quantity;
-                    se.Entry(p).State = System.Data.EntityState.Modified;
+                    se.Entry(p).State = System.Data.Entity.EntityState.Modified;
                     se.SaveChanges();
 
                 }

@@ -1,0 +1,1 @@
+<%@ Application Inherits="store.MvcApplication" Language="C#" %>

@@ -1,0 +1,8 @@
+namespace store.Models
+{
+    public partial class Category
+    {
+        public int Id { get; set; }
+        public string name { get; set; }
+    }
+}
