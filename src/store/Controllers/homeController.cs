@@ -75,7 +75,7 @@ namespace store.Controllers
             { 
                 Session["user"] = u2;
                 ViewBag.login = "success";
-                if (u2.type == "MasterAdmin"||u2.type=="admin")
+                if (u2.type == "MasterAdmin"||u2.type=="Admin")
                 {
                     return RedirectToAction("Index", "admin");
                 }
@@ -107,10 +107,10 @@ namespace store.Controllers
             if(SaveUser(u))
             {
                 ViewBag.CheckforLogin = "done";
-                return View("index");
+                return View("Index");
             }
             ViewBag.CheckforLogin = "notdone";
-            return View("Register");
+            return View("register");
         }
         public bool SaveUser(User u)
         {
@@ -233,7 +233,7 @@ namespace store.Controllers
             Session["user"] = null;
             Session["products"] = null;
             Session["pro"] = null;
-            return View("Register");
+            return View("register");
         }
         public ActionResult updateprice(int id, int quan)
         {
@@ -296,7 +296,7 @@ namespace store.Controllers
             Category temp = Show_Category33(id);
             ViewBag.pagetitle = temp.name;
             List<Product> products = ShowproductsCategory33(temp);
-            return View("../../items/ShowsubCategory", products);
+            return View("../items/ShowSubCategory", products);
         }
         public void confirmorder2(string com, List<PurchaseProduct> lst, User u)
         {

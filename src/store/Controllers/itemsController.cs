@@ -12,6 +12,7 @@ namespace store.Controllers
     {
         dbEntities11 se = new dbEntities11();
         // GET: items
+        [NonAction]
         public ActionResult showsubCategory()
         {
             return View();
