@@ -101,7 +101,7 @@ namespace store.Controllers
             {
                 HttpPostedFileBase file = Request.Files[i];
                 string[] b = file.FileName.Split('.');
-                file.SaveAs(Server.MapPath("~\\Images\\" + p1.Id + "." + b[b.Length - 1]));
+                file.SaveAs(Server.MapPath("~/Images/" + p1.Id + "." + b[b.Length - 1]));
                 break;
 
             }
@@ -120,7 +120,7 @@ namespace store.Controllers
         //return all prods
         public ActionResult Product()
         {
-            return View(GetAllProducts1());
+            return View("product", GetAllProducts1());
         }
         public ActionResult Users()
         {
@@ -376,7 +376,7 @@ namespace store.Controllers
         public ActionResult EditbrandInDb(Brand b)
         {
             EditbrandInDb1(b);
-            return View("ViewAllBrand", ViewAllBrand1());
+            return View("ViewAllBrands", ViewAllBrand1());
         }
         public void DeleteBrand1(Brand b)
         {
@@ -392,7 +392,7 @@ namespace store.Controllers
         public ActionResult DeleteBrand(Brand b)
         {
             DeleteBrand1(b);
-            return View("ViewAllBrand", ViewAllBrand1());
+            return View("ViewAllBrands", ViewAllBrand1());
 
         }
         public List<Order> ViewOrders1()
