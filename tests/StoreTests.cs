@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Npgsql;
+using NUnit.Framework;
+
+namespace store.Tests
+{
+    // Drives the site started by `./store.sh test` at 127.0.0.1:8080, each browser with its own cookies.
+    class Browser
+    {
+        readonly HttpClient http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() })
+            { BaseAddress = new Uri("http://127.0.0.1:8080/") };
+
+        public string Get(string path) => Read(http.GetAsync(path).Result);
+
+        public string Post(string path, params string[] fields) => Send(path, new FormUrlEncodedContent(
+            Enumerable.Range(0, fields.Length / 2).Select(i => new KeyValuePair<string, string>(fields[2 * i], fields[2 * i + 1]))));
+
+        public string Send(string path, HttpContent form) => Read(http.PostAsync(path, form).Result);
+
+        static string Read(HttpResponseMessage response)
+        {
+            var page = response.Content.ReadAsStringAsync().Result;
+            Assert.That(response.StatusCode, Is.EqualTo(HttpStatusCode.OK), page);
+            return page;
+        }
+    }
+
+    public class StoreTests
+    {
+        static readonly string run = DateTime.Now.Ticks.ToString("x");
+        static readonly Browser admin = new Browser();
+
+        static object Sql(string sql)
+        {
+            using (var connection = new NpgsqlConnection("Host=127.0.0.1;Database=store;Username=store;Password=store"))
+            {
+                connection.Open();
+                return new NpgsqlCommand(sql, connection).ExecuteScalar();
+            }
+        }
+
+        static int Count(string table, string where) => Convert.ToInt32(Sql($"select count(*) from \"{table}\" where {where}"));
+
+        static int Id(string table, string name) => (int)Sql($"select max(\"Id\") from \"{table}\" where \"{(table == "Users" ? "username" : "name")}\" = '{name}'");
+
+        static int AddProduct(string name, (int cat, int sub, int brand) c, string price = "2.5")
+        {
+            admin.Post("admin/addproductIndb", "name", name, "price", price, "Desciption", "d", "status", "available",
+                "categoryId", c.cat + "", "subcategoryId", c.sub + "", "brandID", c.brand + "");
+            return Id("Products", name);
+        }
+
+        // a category, its subcategory and a brand, named after the test, with one available product of price 2.5
+        static (int cat, int sub, int brand, int product) Catalogue(string name)
+        {
+            admin.Post("admin/Addcategoryindb", "name", name);
+            admin.Post("admin/Addbrandindb", "name", name);
+            admin.Post("admin/addsubcategoryindb", "name", name, "categoryId", Id("Categories", name) + "");
+            var c = (Id("Categories", name), Id("Subcategories", name), Id("Brands", name));
+            return (c.Item1, c.Item2, c.Item3, AddProduct(name, c));
+        }
+
+        static Browser SignedIn(string name)
+        {
+            var user = new Browser();
+            user.Post("home/SignupforUser", "username", name, "email", name + "@mail", "password", "pw");
+            user.Post("home/SigninforUser", "username", name, "password", "pw");
+            return user;
+        }
+
+        [Test]
+        public void HomePageListsProductCategorySubcategoryAndBrand()
+        {
+            var n = "Home" + run;
+            var c = Catalogue(n);
+            Assert.That(new Browser().Get(""), Does.Contain($"ShowCategory/{c.cat}\">{n}<").And.Contain($"ShowSubCategory/{c.sub}\">{n}<")
+                .And.Contain($"{n}, 2.5").And.Contain($"<p>{n}</p>"));
+        }
+
+        [TestCase("about", "<h2>About"), TestCase("contact", "home/contactmessage"), TestCase("account", "home/SigninforUser"),
+         TestCase("register", "home/SignupforUser"), TestCase("single", "<h2>Single"), TestCase("check", "<h2>Check"), TestCase("error", "<h2>Error")]
+        public void PlainPage(string page, string shows) => Assert.That(new Browser().Get("home/" + page), Does.Contain(shows));
+
+        [Test]
+        public void AllProductsWithTheirCategories()
+        {
+            var n = "All" + run;
+            var c = Catalogue(n);
+            Assert.That(new Browser().Get("home/product"), Does.Contain($"ShowCategory/{c.cat}\">{n}<").And.Contain($"value=\"{c.product}\""));
+        }
+
+        [Test]
+        public void SignUpRefusesTakenUsernameAndMissingField()
+        {
+            var user = new Browser();
+            var n = "Up" + run;
+            Assert.That(user.Post("home/SignupforUser", "username", n, "email", "e", "password", "pw"), Does.Contain("Sign up: done").And.Contain("Latest products"));
+            Assert.That(user.Post("home/SignupforUser", "username", n, "email", "f", "password", "pw"), Does.Contain("Sign up: notdone").And.Contain("<h2>Sign up"));
+            user.Post("home/SignupforUser", "username", n + "x", "password", "pw");
+            Assert.That(Count("Users", $"username like '{n}%'"), Is.EqualTo(1));
+            Assert.That(Sql($"select type from \"Users\" where username = '{n}'"), Is.EqualTo("user"));
+        }
+
+        [Test]
+        public void SignInSendsUsersHomeAndAdminsToTheDashboard()
+        {
+            var n = "In" + run;
+            Assert.That(SignedIn(n).Get("home/checkout"), Does.Contain("<h2>Cart"));
+            Assert.That(new Browser().Post("home/SigninforUser", "username", n, "password", "no"), Does.Contain("Sign in: fail").And.Contain("<h2>Sign in"));
+            Assert.That(new Browser().Post("home/SigninforUser", "username", n, "password", "pw"), Does.Contain("Sign in: success").And.Contain("Latest products"));
+            admin.Post("admin/AddAdminindb", "username", "A" + n, "email", "e", "password", "pw");
+            Assert.That(new Browser().Post("home/SigninforUser", "username", "A" + n, "password", "pw"), Does.Contain("<h2>Dashboard"));
+        }
+
+        [Test]
+        public void ContactMessageIsStored()
+        {
+            Assert.That(new Browser().Post("home/contactmessage", "name", "n", "email", "e", "message", "Hi" + run), Does.Contain("Message: Success"));
+            Assert.That(Count("Contactus", $"message = 'Hi{run}'"), Is.EqualTo(1));
+        }
+
+        [Test]
+        public void CartUpdatesAndRemovesTheSecondLine()
+        {
+            var n = "Cart" + run;
+            var c = Catalogue(n);
+            var other = AddProduct("Other" + n, (c.cat, c.sub, c.brand), "10");
+            var user = new Browser();
+            user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
+            Assert.That(user.Post("home/EnterInCart", "productId", other + "", "quantity", "3"), Does.Contain("= 5 ").And.Contain("= 30 ").And.Contain("Total: 35<"));
+            Assert.That(user.Post("home/updateprice", "id", "1", "quan", "4"), Does.Contain("= 5 ").And.Contain("= 40 ").And.Contain("Total: 45<"));
+            Assert.That(user.Get("home/Removeitemcart/1"), Does.Contain($"{n}, 2.5").And.Not.Contain("Other").And.Contain("Total: 5<"));
+        }
+
+        [Test]
+        public void BrowsingShowsOnlyAvailableProducts()
+        {
+            var n = "Browse" + run;
+            var c = Catalogue(n);
+            var gone = AddProduct("Gone" + n, (c.cat, c.sub, c.brand));
+            admin.Get("admin/Deleteproduct/" + gone);
+            foreach (var page in new[] { "home/ShowCategory/" + c.cat, "home/ItemsShowCategory/" + c.cat, "items/ShowSubCategory/" + c.sub })
+                Assert.That(new Browser().Get(page), Does.Contain($"{n}, 2.5").And.Not.Contain("Gone").And.Contain("<h2>" + n));
+            Assert.That(new Browser().Get("items/ShowSubCategory/" + c.sub), Does.Contain($"<h2>{n} &#39;s {n}</h2>"));
+        }
+
+        [Test]
+        public void ConfirmedOrdersStoreLinesAndCountPopulars()
+        {
+            var n = "Order" + run;
+            var c = Catalogue(n);
+            var user = SignedIn(n);
+            user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
+            user.Post("home/confirmorder", "com", "soon");
+            Assert.That(user.Get(""), Does.Contain($"{n}: 2 sold"));
+            Assert.That(Sql($"select total || comments from \"Orders\" o join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo("5soon"));
+            Assert.That(Sql($"select string_agg(\"productId\" || ':' || quantity || ':' || subtotal, ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"{c.product}:2:5"));
+            Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
+            user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "3");
+            user.Post("home/confirmorder", "com", "again");
+            Assert.That(user.Get(""), Does.Contain($"{n}: 5 sold"));
+            Assert.That(Count("Populars", $"\"pId\" = {c.product}"), Is.EqualTo(1));
+        }
+
+        [Test]
+        public void LogoutClearsTheSession()
+        {
+            var n = "Out" + run;
+            var c = Catalogue(n);
+            var user = SignedIn(n);
+            user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
+            Assert.That(user.Get("home/Logout"), Does.Contain("<h2>Sign up"));
+            Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
+        }
+    }
+}
