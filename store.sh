@@ -13,6 +13,6 @@ fastcgi-mono-server4 /applications=/:$PWD/src/store/ /socket=tcp:127.0.0.1:9000 
 nginx -p "$PWD/" -c "$PWD/nginx.conf" &
 trap 'kill %1 %2 2>/dev/null' EXIT
 if [ "$1" != test ]; then wait; exit; fi
-until curl -sf -o /dev/null http://127.0.0.1:8080/; do sleep 1; done
+for i in $(seq 120); do curl -sf -o /dev/null http://127.0.0.1:8080/ && break; sleep 1; done
 dotnet build tests -nologo -v q
 mono ~/.nuget/packages/nunit.consolerunner/3.16.3/tools/nunit3-console.exe tests/bin/StoreTests.dll --noresult

@@ -72,6 +72,14 @@ namespace store.Tests
             return user;
         }
 
+        static Browser Ordered(string name, int product, string quantity)
+        {
+            var user = SignedIn(name);
+            user.Post("home/EnterInCart", "productId", product + "", "quantity", quantity);
+            user.Post("home/confirmorder", "com", "note" + name);
+            return user;
+        }
+
         [Test]
         public void HomePageListsProductCategorySubcategoryAndBrand()
         {
@@ -84,6 +92,9 @@ namespace store.Tests
         [TestCase("about", "<h2>About"), TestCase("contact", "home/contactmessage"), TestCase("account", "home/SigninforUser"),
          TestCase("register", "home/SignupforUser"), TestCase("single", "<h2>Single"), TestCase("check", "<h2>Check"), TestCase("error", "<h2>Error")]
         public void PlainPage(string page, string shows) => Assert.That(new Browser().Get("home/" + page), Does.Contain(shows));
+
+        [TestCase("AddAdmin", "admin/AddAdminindb"), TestCase("Addcategory", "admin/Addcategoryindb"), TestCase("AddBrand", "admin/Addbrandindb")]
+        public void AdminForm(string page, string posts) => Assert.That(admin.Get("admin/" + page), Does.Contain(posts));
 
         [Test]
         public void AllProductsWithTheirCategories()
@@ -153,11 +164,9 @@ namespace store.Tests
         {
             var n = "Order" + run;
             var c = Catalogue(n);
-            var user = SignedIn(n);
-            user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
-            user.Post("home/confirmorder", "com", "soon");
+            var user = Ordered(n, c.product, "2");
             Assert.That(user.Get(""), Does.Contain($"{n}: 2 sold"));
-            Assert.That(Sql($"select total || comments from \"Orders\" o join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo("5soon"));
+            Assert.That(Sql($"select total || comments from \"Orders\" o join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"5note{n}"));
             Assert.That(Sql($"select string_agg(\"productId\" || ':' || quantity || ':' || subtotal, ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"{c.product}:2:5"));
             Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
             user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "3");
@@ -175,6 +184,107 @@ namespace store.Tests
             user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
             Assert.That(user.Get("home/Logout"), Does.Contain("<h2>Sign up"));
             Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
+        }
+
+        [Test]
+        public void DashboardCountsMembersAndProducts()
+        {
+            Catalogue("Dash" + run);
+            Assert.That(admin.Get("admin/Index"), Does.Contain($"Members: {Count("Users", "type in ('user', 'Admin')")}<")
+                .And.Contain($"Products: {Count("Products", "status = 'available'")}<"));
+        }
+
+        [Test]
+        public void AdminsAreAddedAndListed()
+        {
+            var n = "Admin" + run;
+            SignedIn("U" + n);
+            Assert.That(admin.Post("admin/AddAdminindb", "username", n, "email", "e", "password", "pw"), Does.Contain($"{n}, e, Admin"));
+            Assert.That(admin.Get("admin/ViewAllAdmin"), Does.Contain($"{n}, e, Admin").And.Not.Contain("U" + n));
+        }
+
+        [Test]
+        public void UsersAreSearchedEditedAndDeletedWithTheirOrders()
+        {
+            var n = "User" + run;
+            var c = Catalogue(n);
+            Ordered(n, c.product, "1");
+            int id = Id("Users", n);
+            admin.Post("admin/AddAdminindb", "username", "A" + n, "email", n + "@mail", "password", "pw");
+            Assert.That(admin.Get("admin/Users"), Does.Contain($"{n}, {n}@mail, user").And.Not.Contain("A" + n));
+            Assert.That(admin.Get("admin/Searchuser?search=" + n.Substring(2) + "@ma"), Does.Contain($"{n}, {n}@mail").And.Not.Contain("A" + n));
+            Assert.That(admin.Get("admin/EditUser/" + id), Does.Contain($"value=\"{n}@mail\""));
+            Assert.That(admin.Post("admin/EditInDbUser", "Id", id + "", "username", n, "email", "new", "password", "pw", "type", "user"), Does.Contain($"{n}, new, user"));
+            Assert.That(admin.Post("admin/EditInDbUser", "Id", Id("Users", "A" + n) + "", "username", "A" + n, "email", "new", "password", "pw", "type", "Admin"),
+                Does.Contain($"A{n}, new, Admin").And.Not.Contain($"{n}, new, user"));
+            admin.Get("admin/Deleteuser/" + id);
+            Assert.That(Count("Users", $"\"Id\" = {id}") + Count("Orders", $"\"customerID\" = {id}") + Count("PurchaseProducts", $"\"productId\" = {c.product}"), Is.EqualTo(0));
+        }
+
+        [Test]
+        public void ProductIsAddedInTwoStepsWithItsPictureEditedAndDeleted()
+        {
+            var n = "Prod" + run;
+            var c = Catalogue(n);
+            Assert.That(admin.Post("admin/ChoseproductCategory", "categoryId", c.cat + ""), Does.Contain($"<option value=\"{c.sub}\">{n}<"));
+            var form = new MultipartFormDataContent();
+            var fields = new[] { "name", "P" + n, "price", "7", "Desciption", "d", "status", "available", "categoryId", c.cat + "", "subcategoryId", c.sub + "", "brandID", c.brand + "" };
+            for (int i = 0; i < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
+            form.Add(new StringContent("picture"), "picture", "shot.1.png");
+            admin.Send("admin/addproductIndb", form);
+            int id = Id("Products", "P" + n);
+            Assert.That(new Browser().Get($"Images/{id}.png"), Is.EqualTo("picture"));
+            Assert.That(admin.Get("admin/Product"), Does.Contain($"<img src=\"/Images/{id}.png\"").And.Contain($"P{n}, 7"));
+            Assert.That(admin.Get("admin/Editproduct/" + id), Does.Contain($"value=\"P{n}\""));
+            Assert.That(admin.Post("admin/EditInDb", "Id", id + "", "name", "E" + n, "price", "8", "Desciption", "e"), Does.Contain($"E{n}, 8"));
+            Assert.That(admin.Get("admin/Deleteproduct/" + id), Does.Not.Contain($"E{n}"));
+            Assert.That(Sql($"select status from \"Products\" where \"Id\" = {id}"), Is.EqualTo("Not available"));
+        }
+
+        [Test]
+        public void CategoryIsEditedAndDeletedWithItsSubcategoriesAndProducts()
+        {
+            var n = "Cat" + run;
+            var c = Catalogue(n);
+            Assert.That(admin.Get($"admin/EditCategory?Id={c.cat}&name={n}"), Does.Contain($"value=\"{n}\""));
+            Assert.That(admin.Post("admin/EditcategoryInDb", "Id", c.cat + "", "name", "E" + n), Does.Contain($"E{n} <a href=\"/admin/EditCategory?Id={c.cat}&amp;name=E{n}\""));
+            admin.Get($"admin/DeleteCategory?Id={c.cat}&name=E{n}");
+            Assert.That(Count("Categories", $"\"Id\" = {c.cat}") + Count("Subcategories", $"\"categoryId\" = {c.cat}") + Count("Products", $"\"categoryId\" = {c.cat}"), Is.EqualTo(0));
+        }
+
+        [Test]
+        public void SubcategoryIsAddedEditedAndDeletedWithItsProducts()
+        {
+            var n = "Sub" + run;
+            var c = Catalogue(n);
+            Assert.That(admin.Get($"admin/Addsubcategory?Id={c.cat}&name={n}"), Does.Contain($"name=\"categoryId\" value=\"{c.cat}\""));
+            Assert.That(admin.Get($"admin/EditsubCategory?Id={c.sub}&name={n}"), Does.Contain($"value=\"{n}\""));
+            admin.Post("admin/EditsubcategoryInDb", "Id", c.sub + "", "name", "E" + n);
+            Assert.That(admin.Get($"admin/ViewAllsubcategory?Id={c.cat}"), Does.Contain($"E{n} <a href=\"/admin/EditsubCategory?Id={c.sub}&amp;categoryId={c.cat}&amp;name=E{n}\""));
+            admin.Get($"admin/DeletesubCategory?Id={c.sub}");
+            Assert.That(Count("Subcategories", $"\"Id\" = {c.sub}") + Count("Products", $"\"subcategoryId\" = {c.sub}"), Is.EqualTo(0));
+        }
+
+        [Test]
+        public void BrandIsEditedAndDeletedWithItsProducts()
+        {
+            var n = "Brand" + run;
+            var c = Catalogue(n);
+            Assert.That(admin.Get($"admin/EditBrand?Id={c.brand}&name={n}"), Does.Contain($"value=\"{n}\""));
+            Assert.That(admin.Post("admin/EditbrandInDb", "Id", c.brand + "", "name", "E" + n), Does.Contain($"E{n} <a href=\"/admin/EditBrand?Id={c.brand}&amp;name=E{n}\""));
+            Assert.That(admin.Get($"admin/DeleteBrand?Id={c.brand}&name=E{n}"), Does.Not.Contain($"E{n}"));
+            Assert.That(Count("Brands", $"\"Id\" = {c.brand}") + Count("Products", $"\"brandID\" = {c.brand}"), Is.EqualTo(0));
+        }
+
+        [Test]
+        public void OrdersAreListedWithTheirLines()
+        {
+            var n = "List" + run;
+            var c = Catalogue(n);
+            Ordered(n, c.product, "3");
+            var order = Sql($"select \"Id\" from \"Orders\" where comments = 'note{n}'");
+            Assert.That(admin.Get("admin/ViewOrders"), Does.Contain($"vieworderdetail/{order}\">Order {order}</a>").And.Contain($", {n}, 7.5, note{n}</p>"));
+            Assert.That(admin.Get("admin/vieworderdetail/" + order), Does.Contain($"{n} x 3 = 7.5"));
         }
     }
 }
