@@ -116,8 +116,6 @@ namespace Npgsql
         {
             switch (e)
             {
-                case DbScanExpression scan:
-                    return "SELECT * FROM " + Table(scan);
                 case DbFilterExpression filter:
                     return $"SELECT * FROM {From(filter.Input.Expression, filter.Input.VariableName)} WHERE {Sql(filter.Predicate)}";
                 case DbProjectExpression project:
@@ -134,8 +132,6 @@ namespace Npgsql
                     var keys = group.Keys.Select(Sql).ToList();
                     return "SELECT " + string.Join(", ", keys.Concat(group.Aggregates.Select(Aggregate)).Select((c, i) => c + " AS " + Quote(columns[i].Name)))
                         + " FROM " + From(group.Input.Expression, group.Input.VariableName) + (keys.Any() ? " GROUP BY " + string.Join(", ", keys) : "");
-                case DbElementExpression element:
-                    return "(" + Sql(element.Argument) + ")";
                 case DbPropertyExpression property when property.Instance is DbVariableReferenceExpression variable:
                     return Quote(groupVariables.TryGetValue(variable.VariableName, out var name) ? name : variable.VariableName) + "." + Quote(property.Property.Name);
                 case DbParameterReferenceExpression parameter:
@@ -157,8 +153,6 @@ namespace Npgsql
                     return $"(NOT {Sql(not.Argument)})";
                 case DbIsNullExpression isNull:
                     return $"({Sql(isNull.Argument)} IS NULL)";
-                case DbCaseExpression @case:
-                    return "CASE" + string.Concat(@case.When.Select((w, i) => $" WHEN {Sql(w)} THEN {Sql(@case.Then[i])}")) + $" ELSE {Sql(@case.Else)} END";
                 case DbFunctionExpression function when function.Function.Name == "IndexOf":
                     return $"STRPOS({Sql(function.Arguments[1])}, {Sql(function.Arguments[0])})";
                 case DbFunctionExpression function:
