@@ -61,8 +61,13 @@ namespace Npgsql
     // Each relational expression becomes a whole SELECT, nested in the one that reads it under its variable's name.
     class SqlBuilder
     {
+        static readonly Dictionary<DbExpressionKind, string> Comparisons = new Dictionary<DbExpressionKind, string>
+        {
+            { DbExpressionKind.Equals, "=" }, { DbExpressionKind.NotEquals, "<>" }, { DbExpressionKind.GreaterThan, ">" },
+            { DbExpressionKind.GreaterThanOrEquals, ">=" }, { DbExpressionKind.LessThan, "<" }, { DbExpressionKind.LessThanOrEquals, "<=" }
+        };
+
         readonly NpgsqlCommand command;
-        readonly Dictionary<string, string> groupVariables = new Dictionary<string, string>();
 
         public SqlBuilder(NpgsqlCommand command) { this.command = command; }
 
@@ -127,13 +132,12 @@ namespace Npgsql
                     return (limit.Argument is DbSortExpression ? Sql(limit.Argument) : $"SELECT * FROM ({Sql(limit.Argument)}) AS \"Limit\"")
                         + " LIMIT " + Sql(limit.Limit);
                 case DbGroupByExpression group:
-                    groupVariables[group.Input.GroupVariableName] = group.Input.VariableName;
                     var columns = ((RowType)((CollectionType)group.ResultType.EdmType).TypeUsage.EdmType).Properties;
                     var keys = group.Keys.Select(Sql).ToList();
                     return "SELECT " + string.Join(", ", keys.Concat(group.Aggregates.Select(Aggregate)).Select((c, i) => c + " AS " + Quote(columns[i].Name)))
                         + " FROM " + From(group.Input.Expression, group.Input.VariableName) + (keys.Any() ? " GROUP BY " + string.Join(", ", keys) : "");
                 case DbPropertyExpression property when property.Instance is DbVariableReferenceExpression variable:
-                    return Quote(groupVariables.TryGetValue(variable.VariableName, out var name) ? name : variable.VariableName) + "." + Quote(property.Property.Name);
+                    return Quote(variable.VariableName) + "." + Quote(property.Property.Name);
                 case DbParameterReferenceExpression parameter:
                     return "@" + parameter.ParameterName;
                 case DbConstantExpression constant:
@@ -141,10 +145,7 @@ namespace Npgsql
                 case DbNullExpression _:
                     return "NULL";
                 case DbComparisonExpression compare:
-                    var op = new Dictionary<DbExpressionKind, string> { { DbExpressionKind.Equals, "=" }, { DbExpressionKind.NotEquals, "<>" },
-                        { DbExpressionKind.GreaterThan, ">" }, { DbExpressionKind.GreaterThanOrEquals, ">=" },
-                        { DbExpressionKind.LessThan, "<" }, { DbExpressionKind.LessThanOrEquals, "<=" } }[compare.ExpressionKind];
-                    return $"({Sql(compare.Left)} {op} {Sql(compare.Right)})";
+                    return $"({Sql(compare.Left)} {Comparisons[compare.ExpressionKind]} {Sql(compare.Right)})";
                 case DbAndExpression and:
                     return $"({Sql(and.Left)} AND {Sql(and.Right)})";
                 case DbOrExpression or:
