@@ -113,7 +113,7 @@ namespace store.Tests
             Assert.That(user.Post("home/SignupforUser", "username", n, "email", "f", "password", "pw"), Does.Contain("Sign up: notdone").And.Contain("<h2>Sign up"));
             user.Post("home/SignupforUser", "username", n + "x", "password", "pw");
             Assert.That(Count("Users", $"username like '{n}%'"), Is.EqualTo(1));
-            Assert.That(Sql($"select type from \"Users\" where username = '{n}'"), Is.EqualTo("user"));
+            Assert.That(Sql($"select type || password from \"Users\" where username = '{n}'"), Does.StartWith("user").And.Not.EqualTo("userpw"));
         }
 
         [Test]
@@ -144,7 +144,11 @@ namespace store.Tests
             user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "2");
             Assert.That(user.Post("home/EnterInCart", "productId", other + "", "quantity", "3"), Does.Contain("= 5 ").And.Contain("= 30 ").And.Contain("Total: 35<"));
             Assert.That(user.Post("home/updateprice", "id", "1", "quan", "4"), Does.Contain("= 5 ").And.Contain("= 40 ").And.Contain("Total: 45<"));
+            user.Post("home/EnterInCart", "productId", other + "", "quantity", "-1");
+            Assert.That(user.Post("home/updateprice", "id", "1", "quan", "-4"), Does.Contain("= 40 ").And.Contain("Total: 45<"));
             Assert.That(user.Get("home/Removeitemcart/1"), Does.Contain($"{n}, 2.5").And.Not.Contain("Other").And.Contain("Total: 5<"));
+            Assert.That(user.Post("home/confirmorder", "com", "guest"), Does.Contain("<h2>Sign in"));
+            Assert.That(user.Get("home/checkout"), Does.Contain("Total: 5<"));
         }
 
         [Test]
@@ -169,8 +173,10 @@ namespace store.Tests
             Assert.That(Sql($"select total || comments from \"Orders\" o join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"5note{n}"));
             Assert.That(Sql($"select string_agg(\"productId\" || ':' || quantity || ':' || subtotal, ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"{c.product}:2:5"));
             Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
+            for (int i = 0; i < 3; i++) Sql(i < 2 ? "update \"Orders\" set comments = comments" : "vacuum \"Orders\"");
             user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "3");
-            user.Post("home/confirmorder", "com", "again");
+            user.Post("home/confirmorder", "com", "again" + n);
+            Assert.That(Sql($"select string_agg(quantity || '', ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" where comments = 'again{n}'"), Is.EqualTo("3"));
             Assert.That(user.Get(""), Does.Contain($"{n}: 5 sold"));
             Assert.That(Count("Populars", $"\"pId\" = {c.product}"), Is.EqualTo(1));
         }
@@ -201,6 +207,7 @@ namespace store.Tests
             SignedIn("U" + n);
             Assert.That(admin.Post("admin/AddAdminindb", "username", n, "email", "e", "password", "pw"), Does.Contain($"{n}, e, Admin"));
             Assert.That(admin.Get("admin/ViewAllAdmin"), Does.Contain($"{n}, e, Admin").And.Not.Contain("U" + n));
+            Assert.That(Sql($"select password from \"Users\" where username = '{n}'"), Is.Not.EqualTo("pw"));
         }
 
         [Test]
@@ -214,9 +221,11 @@ namespace store.Tests
             Assert.That(admin.Get("admin/Users"), Does.Contain($"{n}, {n}@mail, user").And.Not.Contain("A" + n));
             Assert.That(admin.Get("admin/Searchuser?search=" + n.Substring(2) + "@ma"), Does.Contain($"{n}, {n}@mail").And.Not.Contain("A" + n));
             Assert.That(admin.Get("admin/EditUser/" + id), Does.Contain($"value=\"{n}@mail\""));
-            Assert.That(admin.Post("admin/EditInDbUser", "Id", id + "", "username", n, "email", "new", "password", "pw", "type", "user"), Does.Contain($"{n}, new, user"));
-            Assert.That(admin.Post("admin/EditInDbUser", "Id", Id("Users", "A" + n) + "", "username", "A" + n, "email", "new", "password", "pw", "type", "Admin"),
+            Assert.That(admin.Post("admin/EditInDbUser", "Id", id + "", "username", n, "email", "new", "password", "", "type", "user"), Does.Contain($"{n}, new, user"));
+            Assert.That(new Browser().Post("home/SigninforUser", "username", n, "password", "pw"), Does.Contain("Sign in: success"));
+            Assert.That(admin.Post("admin/EditInDbUser", "Id", Id("Users", "A" + n) + "", "username", "A" + n, "email", "new", "password", "new", "type", "Admin"),
                 Does.Contain($"A{n}, new, Admin").And.Not.Contain($"{n}, new, user"));
+            Assert.That(new Browser().Post("home/SigninforUser", "username", "A" + n, "password", "new"), Does.Contain("<h2>Dashboard"));
             admin.Get("admin/Deleteuser/" + id);
             Assert.That(Count("Users", $"\"Id\" = {id}") + Count("Orders", $"\"customerID\" = {id}") + Count("PurchaseProducts", $"\"productId\" = {c.product}"), Is.EqualTo(0));
         }
@@ -227,12 +236,21 @@ namespace store.Tests
             var n = "Prod" + run;
             var c = Catalogue(n);
             Assert.That(admin.Post("admin/ChoseproductCategory", "categoryId", c.cat + ""), Does.Contain($"<option value=\"{c.sub}\">{n}<"));
-            var form = new MultipartFormDataContent();
             var fields = new[] { "name", "P" + n, "price", "7", "Desciption", "d", "status", "available", "categoryId", c.cat + "", "subcategoryId", c.sub + "", "brandID", c.brand + "" };
-            for (int i = 0; i < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
-            form.Add(new StringContent("picture"), "picture", "shot.1.png");
-            admin.Send("admin/addproductIndb", form);
+            void Upload(string content, string file)
+            {
+                var form = new MultipartFormDataContent();
+                for (int i = 0; i < fields.Length; i += 2) form.Add(new StringContent(fields[i + 1]), fields[i]);
+                form.Add(new StringContent(content), "picture", file);
+                admin.Send("admin/addproductIndb", form);
+            }
+            Upload("picture", "shot.1.png");
             int id = Id("Products", "P" + n);
+            Upload("second", "shot.png");
+            Upload("<%= 6 * 7 %>", "run.aspx");
+            Assert.That(new Browser().Get($"Images/{id + 1}.png"), Is.EqualTo("second"));
+            foreach (var other in new[] { id, id + 2 })
+                Assert.That(new HttpClient().GetAsync($"http://127.0.0.1:8080/Images/{other}.aspx").Result.StatusCode, Is.EqualTo(HttpStatusCode.NotFound));
             Assert.That(new Browser().Get($"Images/{id}.png"), Is.EqualTo("picture"));
             Assert.That(admin.Get("admin/Product"), Does.Contain($"<img src=\"/Images/{id}.png\"").And.Contain($"P{n}, 7"));
             Assert.That(admin.Get("admin/Editproduct/" + id), Does.Contain($"value=\"P{n}\""));

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 
 namespace store.Controllers
@@ -45,6 +46,7 @@ namespace store.Controllers
         public void AddAdminindb1(User u)
         {
             u.type = "Admin";
+            u.password = Crypto.HashPassword(u.password);
             this.se.Users.Add(u);
             this.se.SaveChanges();
         }
@@ -90,7 +92,7 @@ namespace store.Controllers
        
         public Product getproductforpic1(Product p)
         {
-            return this.se.Products.First(x => x.name.Trim().Equals(p.name) && p.categoryId==x.categoryId && x.subcategoryId==p.subcategoryId && p.price==x.price);
+            return this.se.Products.First(x => x.Id == p.Id);
         }
         [HttpPost]
         public ActionResult addproductIndb(Product p)
@@ -101,7 +103,8 @@ namespace store.Controllers
             {
                 HttpPostedFileBase file = Request.Files[i];
                 string[] b = file.FileName.Split('.');
-                file.SaveAs(Server.MapPath("~/Images/" + p1.Id + "." + b[b.Length - 1]));
+                if (new[] { "jpg", "jpeg", "png", "gif" }.Contains(b[b.Length - 1].ToLower()))
+                    file.SaveAs(Server.MapPath("~/Images/" + p1.Id + "." + b[b.Length - 1]));
                 break;
 
             }
@@ -204,7 +207,7 @@ namespace store.Controllers
         {
             User u1 = this.se.Users.Where(x => x.Id == u.Id).First();
             u1.username = u.username;
-            u1.password = u.password;
+            if (u.password != null) u1.password = Crypto.HashPassword(u.password);
             u1.type = u.type;
             u1.email = u.email;
             this.se.Entry(u1).State = EntityState.Modified;

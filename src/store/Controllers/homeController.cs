@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
+using System.Web.Helpers;
 using System.Web.Mvc;
 
 namespace store.Controllers
@@ -93,8 +94,8 @@ namespace store.Controllers
         {
             User u2 = null;
             var query = (from x in se.Users
-                         where x.username.Equals(u.username) && x.password.Equals(u.password)
-                         select x);
+                         where x.username.Equals(u.username)
+                         select x).ToList().Where(x => u.password != null && Crypto.VerifyHashedPassword(x.password, u.password));
             if (query.Count() > 0)
             {
                 u2 = query.First();
@@ -120,6 +121,7 @@ namespace store.Controllers
             if (query.Count() <= 0 && u.email!=null && u.username!=null && u.password!=null)
             {
                 u.type = "user";
+                u.password = Crypto.HashPassword(u.password);
                 se.Users.Add(u);
                 se.SaveChanges();
                 return true;
@@ -174,6 +176,7 @@ namespace store.Controllers
         {
            
 
+            if (pp.quantity < 1) return RedirectToAction("checkout");
             Product p =  Editproduct2(pp.productId);
             double s = (double)p.price;
             pp.subtotal = s * pp.quantity;
@@ -237,6 +240,7 @@ namespace store.Controllers
         }
         public ActionResult updateprice(int id, int quan)
         {
+            if (quan < 1) return RedirectToAction("checkout");
             List<Product> pro = (List<Product>)Session["pro"];
             List<PurchaseProduct> products = (List<PurchaseProduct>)Session["products"];
 
@@ -314,8 +318,7 @@ namespace store.Controllers
             se.Orders.Add(o);
             se.SaveChanges();
 
-            List<Order> orders  = se.Orders.ToList();
-            Order o2 = orders.Last();
+            Order o2 = o;
 
             foreach (PurchaseProduct pp in lst)
             {
@@ -352,6 +355,7 @@ namespace store.Controllers
         {
             User u = (User)Session["user"];
             List<PurchaseProduct> lst = (List<PurchaseProduct>)Session["products"];
+            if (u == null) return View("account");
             if (lst != null)
             {
                 confirmorder2(com, lst, u);
