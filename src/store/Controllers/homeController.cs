@@ -95,7 +95,7 @@ namespace store.Controllers
             User u2 = null;
             var query = (from x in se.Users
                          where x.username.Equals(u.username)
-                         select x).ToList().Where(x => u.password != null && Crypto.VerifyHashedPassword(x.password, u.password));
+                         select x).ToList().Where(x => u.password != null && Crypto.VerifyHashedPassword(x.password, u.password)).ToList();
             if (query.Count() > 0)
             {
                 u2 = query.First();
