@@ -173,7 +173,9 @@ namespace store.Tests
             Assert.That(Sql($"select total || comments from \"Orders\" o join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"5note{n}"));
             Assert.That(Sql($"select string_agg(\"productId\" || ':' || quantity || ':' || subtotal, ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" join \"Users\" u on u.\"Id\" = o.\"customerID\" where username = '{n}'"), Is.EqualTo($"{c.product}:2:5"));
             Assert.That(user.Get("home/checkout"), Does.Contain("Total: 0<"));
-            for (int i = 0; i < 3; i++) Sql(i < 2 ? "update \"Orders\" set comments = comments" : "vacuum \"Orders\"");
+            Sql("update \"Orders\" set comments = comments");
+            Sql("update \"Orders\" set comments = comments");
+            Sql("vacuum \"Orders\"");
             user.Post("home/EnterInCart", "productId", c.product + "", "quantity", "3");
             user.Post("home/confirmorder", "com", "again" + n);
             Assert.That(Sql($"select string_agg(quantity || '', ',') from \"PurchaseProducts\" p join \"Orders\" o on o.\"Id\" = p.\"orderId\" where comments = 'again{n}'"), Is.EqualTo("3"));
