@@ -163,7 +163,7 @@ namespace store.Controllers
             ViewBag.brand = se.Brands.ToList();
         }
 
-        public Product Editproduct2(int id)
+        public Product EnterInCart1(int id)
         {
             var query = from products in se.Products
                         where products.Id == id
@@ -177,7 +177,7 @@ namespace store.Controllers
            
 
             if (pp.quantity < 1) return RedirectToAction("checkout");
-            Product p =  Editproduct2(pp.productId);
+            Product p =  EnterInCart1(pp.productId);
             double s = (double)p.price;
             pp.subtotal = s * pp.quantity;
             if(Session["products"] != null && Session["pro"] != null)
@@ -206,7 +206,7 @@ namespace store.Controllers
 
         }
         
-        public Category ShowCategory3(int id)
+        public Category ShowCategory1(int id)
         {
             var query = from x in se.Categories
                         where x.Id == id
@@ -214,7 +214,7 @@ namespace store.Controllers
             Category c = query.ToList().Select(x => x).First();
             return c;
         }
-        public List<Product> ShowproductsCategory4(Category temp)
+        public List<Product> ShowproductsCategory1(Category temp)
         {
             var query = from x in se.Products
                         where x.categoryId == temp.Id && x.status.Equals("available")
@@ -224,9 +224,9 @@ namespace store.Controllers
         }
         public ActionResult ShowCategory(int id)
         {
-            Category temp = ShowCategory3(id);
+            Category temp = ShowCategory1(id);
             ViewBag.pagetitle = temp.name;
-            List<Product> products = ShowproductsCategory4(temp);
+            List<Product> products = ShowproductsCategory1(temp);
             return View("checkout", products);
         }
 
@@ -279,7 +279,7 @@ namespace store.Controllers
 
             return RedirectToAction("checkout");
         }
-        public Category Show_Category33(int id)
+        public Category ItemsShowCategory1(int id)
         {
             var query = from x in se.Categories
                         where x.Id == id
@@ -287,7 +287,7 @@ namespace store.Controllers
             Category c = query.ToList().Select(x => x).First();
             return c;
         }
-        public List<Product> ShowproductsCategory33(Category temp)
+        public List<Product> ItemsShowproductsCategory1(Category temp)
         {
             var query = from x in se.Products
                         where x.categoryId == temp.Id && x.status.Equals("available")
@@ -297,12 +297,12 @@ namespace store.Controllers
         }
         public ActionResult ItemsShowCategory(int id)
         {
-            Category temp = Show_Category33(id);
+            Category temp = ItemsShowCategory1(id);
             ViewBag.pagetitle = temp.name;
-            List<Product> products = ShowproductsCategory33(temp);
+            List<Product> products = ItemsShowproductsCategory1(temp);
             return View("../items/ShowSubCategory", products);
         }
-        public void confirmorder2(string com, List<PurchaseProduct> lst, User u)
+        public void confirmorder1(string com, List<PurchaseProduct> lst, User u)
         {
             double total = 0;
             foreach(PurchaseProduct pp in lst)
@@ -358,7 +358,7 @@ namespace store.Controllers
             if (u == null) return View("account");
             if (lst != null)
             {
-                confirmorder2(com, lst, u);
+                confirmorder1(com, lst, u);
                 Session["products"] = null;
                 Session["pro"] = null;
             }

@@ -17,12 +17,12 @@ namespace store.Controllers
         {
             return View();
         }
-        public Subcategory ShowSubCategory23(int id)
+        public Subcategory ShowSubCategory1(int id)
         {
           return se.Subcategories.Where(x => x.Id == id).Select(x => x).ToList().First();
 
         }
-        public List<Product> ShowproductsSubCategory23(Subcategory temp)
+        public List<Product> ShowproductsSubCategory1(Subcategory temp)
         {
 
             var products= se.Products.Where(x => x.categoryId == temp.categoryId && x.subcategoryId==temp.Id && x.status.Equals("available")).Select(x => x).ToList();
@@ -30,9 +30,9 @@ namespace store.Controllers
         }
         public ActionResult ShowSubCategory(int id)
         {
-            var subcategory = ShowSubCategory23(id);
+            var subcategory = ShowSubCategory1(id);
             ViewBag.pagetitle = subcategory.Category.name + " 's " + subcategory.name;
-            var products = ShowproductsSubCategory23(subcategory);
+            var products = ShowproductsSubCategory1(subcategory);
             return View(products);
         }
     }
