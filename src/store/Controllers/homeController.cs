@@ -10,7 +10,6 @@ namespace store.Controllers
 {
     public class homeController : Controller
     {
-        adminController c;
         dbEntities11 se = new dbEntities11();
         public homeController()
         {
@@ -318,11 +317,9 @@ namespace store.Controllers
             se.Orders.Add(o);
             se.SaveChanges();
 
-            Order o2 = o;
-
             foreach (PurchaseProduct pp in lst)
             {
-                pp.orderId = o2.Id;
+                pp.orderId = o.Id;
                 se.PurchaseProducts.Add(pp);
                 se.SaveChanges();
             }

@@ -1,4 +1,3 @@
-using Microsoft.CSharp.RuntimeBinder;
 using store.Models;
 using System;
 using System.Collections.Generic;
